@@ -1,0 +1,34 @@
+// Stand-in for Subassembly Composer's ProxyDllTemplate.tpl, which Civil 3D ships beside its executable.
+// The wrapper fills in the three wild cards and compiles this into the proxy dll; each method of the
+// proxy only writes a line naming itself and the filled-in values.
+namespace Autodesk.SubassemblyComposer.CivilRuntime
+{
+    public class %SubassemblyClassName_Proxy%
+    {
+        public void Draw()
+        {
+            WriteCall("Draw");
+        }
+
+        public void GetLogicalNames()
+        {
+            WriteCall("GetLogicalNames");
+        }
+
+        public void GetInputParameters()
+        {
+            WriteCall("GetInputParameters");
+        }
+
+        public void GetOutputParameters()
+        {
+            WriteCall("GetOutputParameters");
+        }
+
+        //Writes one line naming the called method and the filled-in wild cards.
+        private static void WriteCall(string methodName)
+        {
+            System.Console.WriteLine("%SubassemblyClassName_Proxy%." + methodName + " %XamlFileName_Proxy% %Version_Proxy%");
+        }
+    }
+}
