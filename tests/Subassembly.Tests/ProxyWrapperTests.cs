@@ -19,6 +19,7 @@ namespace Subassembly.Tests
             }
         }
 
+        //Removes the case's folder with all that the host left in it.
         public void Dispose()
         {
             System.IO.Directory.Delete(_folder, true);
@@ -74,6 +75,7 @@ namespace Subassembly.Tests
             Xunit.Assert.Contains("Failed to compile assembly from source!", RunHost(1));
         }
 
+        //Copies the template stand-in from the test's output folder into the case's folder.
         private string CopyTemplate()
         {
             string templateFile = System.IO.Path.Combine(_folder, TemplateName);
