@@ -5,21 +5,25 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
 {
     public class %SubassemblyClassName_Proxy%
     {
+        //The wrapper forwards its Draw here.
         public void Draw()
         {
             WriteCall("Draw");
         }
 
+        //The wrapper forwards its GetLogicalNames here.
         public void GetLogicalNames()
         {
             WriteCall("GetLogicalNames");
         }
 
+        //The wrapper forwards its GetInputParameters here.
         public void GetInputParameters()
         {
             WriteCall("GetInputParameters");
         }
 
+        //The wrapper forwards its GetOutputParameters here.
         public void GetOutputParameters()
         {
             WriteCall("GetOutputParameters");
